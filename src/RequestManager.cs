@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using UnityEngine.Networking;
 using Newtonsoft.Json;
 using UnityEngine.Events;
 using BestHTTP;
@@ -14,7 +13,7 @@ using System.Text;
 public class RequestManager
 {
     static RequestManager _instance;
-    private string baseUrl = "https://cheer-server.example/";
+    public string baseUrl = "https://cheer-server.example/";
     public UnityAction<List<TeamRemote>> teamsRetrieved;
     public UnityAction loginSuccess;
     public UnityAction loginError;
