@@ -170,7 +170,7 @@ public class RequestManager
     /// </summary>
     public void Teams()
     {
-        HTTPRequest req = new HTTPRequest(new Uri(baseUrl + "/team"), TeamsFinished);
+        HTTPRequest req = new HTTPRequest(new Uri(baseUrl + "team"), TeamsFinished);
         req.Timeout = TimeSpan.FromSeconds(7);
         req.AddHeader("Content-Type", "application/json");
         req.AddHeader("x-access-token", signinData.token);
@@ -277,9 +277,11 @@ public class RequestManager
         }
         else
         {
-            // uploadSuccess is invoked unchecked, so it needs a subscriber.
             UploadResponse upload = JsonConvert.DeserializeObject<UploadResponse>(response.DataAsText);
-            uploadSuccess(upload);
+            if (uploadSuccess != null)
+            {
+                uploadSuccess(upload);
+            }
         }
         if(uploadComplete != null)
         {
@@ -338,7 +340,7 @@ public class RequestManager
         byteArrayList.AddRange(RIFFId);
 
         // Chunk Size
-        byte[] ChunkSize = BitConverter.GetBytes(samples * channels);
+        byte[] ChunkSize = BitConverter.GetBytes(36 + samples * channels * 2);
         byteArrayList.AddRange(ChunkSize);
 
         // Format
@@ -402,7 +404,7 @@ public class RequestManager
     /// </summary>
     private List<byte> GetAudioBody(AudioClip audioClip)
     {
-        float[] floatArray = new float[audioClip.samples];
+        float[] floatArray = new float[audioClip.samples * audioClip.channels];
         audioClip.GetData(floatArray, 0);
 
         short[] intData = new short[floatArray.Length];
