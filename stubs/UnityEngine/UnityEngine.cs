@@ -71,8 +71,9 @@ public class MonoBehaviour : Component
 
     internal void Enable()
     {
-        if (!awoken) Call("Awake");
+        bool first = !awoken;
         awoken = true;
+        if (first) Call("Awake");
         Call("OnEnable");
     }
 
