@@ -19,7 +19,7 @@ public class SignUp : MonoBehaviour
     {
         string strRegex = @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}" +
               @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\" +
-              @".)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+              @".)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
         Regex re = new Regex(strRegex);
         if (re.IsMatch(inputEmail))
             return (true);
@@ -100,6 +100,7 @@ public class SignUp : MonoBehaviour
 
     private void LoginComplete()
     {
+        RequestManager.Instance.loginComplete -= LoginComplete;
         canvasGroup.interactable = true;
     }
 

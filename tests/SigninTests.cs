@@ -32,6 +32,11 @@ public class SigninTests : SceneTest
         Assert.NotNull(RequestManager.Instance.signinData.token);
         Assert.True(scene.signUp.canvasGroup.interactable);
         Assert.True(scene.screens.teams.activeSelf);
+
+        scene.screens.toMenu();
+        TypeSignup("fan@mail.example", "secret1", "secret1");
+        Assert.False(scene.signUp.emailError.gameObject.activeSelf);
+        Assert.True(scene.screens.teams.activeSelf);
     }
 
     [Fact]
