@@ -69,10 +69,10 @@ public class RequestManager
 
     public void Signup(SigninRequest requestData)
     {
-        string JSONObject = JsonConvert.SerializeObject(requestData);
+        string json = JsonConvert.SerializeObject(requestData);
         HTTPRequest req = new HTTPRequest(new Uri(baseUrl + "auth/signup"), HTTPMethods.Post, SignupFinished);
         req.Timeout = TimeSpan.FromSeconds(7);
-        req.RawData = Encoding.UTF8.GetBytes(JSONObject);
+        req.RawData = Encoding.UTF8.GetBytes(json);
         req.AddHeader("Content-Type", "application/json");
         req.Send();
     }
@@ -98,7 +98,7 @@ public class RequestManager
         {
             JsonSerializerSettings jsonsettings = new JsonSerializerSettings();
             jsonsettings.Error += Error;
-            SignupResponse foodResponse = JsonConvert.DeserializeObject<SignupResponse>(response.DataAsText, jsonsettings);
+            SignupResponse signupResponse = JsonConvert.DeserializeObject<SignupResponse>(response.DataAsText, jsonsettings);
             if (signupSuccess != null)
             {
                 signupSuccess();
@@ -112,10 +112,10 @@ public class RequestManager
 
     public void Signin(SigninRequest requestData)
     {
-        string JSONObject = JsonConvert.SerializeObject(requestData);
+        string json = JsonConvert.SerializeObject(requestData);
         HTTPRequest req = new HTTPRequest(new Uri(baseUrl + "auth/signin"), HTTPMethods.Post, SigninFinished);
         req.Timeout = TimeSpan.FromSeconds(7);
-        req.RawData = Encoding.UTF8.GetBytes(JSONObject);
+        req.RawData = Encoding.UTF8.GetBytes(json);
         req.AddHeader("Content-Type", "application/json");
         req.Send();
     }
@@ -200,10 +200,10 @@ public class RequestManager
 
     public void UpdateUserTeam(UpdateTeamRequest updateTeamRequest)
     {
-        string JSONObject = JsonConvert.SerializeObject(updateTeamRequest);
+        string json = JsonConvert.SerializeObject(updateTeamRequest);
         HTTPRequest req = new HTTPRequest(new Uri(baseUrl + "users/me"), HTTPMethods.Put, UpdateUserTeamFinished);
         req.Timeout = TimeSpan.FromSeconds(7);
-        req.RawData = Encoding.UTF8.GetBytes(JSONObject);
+        req.RawData = Encoding.UTF8.GetBytes(json);
         req.AddHeader("Content-Type", "application/json");
         req.AddHeader("x-access-token", signinData.token);
         req.Send();
@@ -291,10 +291,10 @@ public class RequestManager
 
     public void SendCheer(SendCheerRequest sendCheerRequest)
     {
-        string JSONObject = JsonConvert.SerializeObject(sendCheerRequest);
+        string json = JsonConvert.SerializeObject(sendCheerRequest);
         HTTPRequest req = new HTTPRequest(new Uri(baseUrl + "cheer"), HTTPMethods.Post, SendCheerDone);
         req.Timeout = TimeSpan.FromSeconds(7);
-        req.RawData = Encoding.UTF8.GetBytes(JSONObject);
+        req.RawData = Encoding.UTF8.GetBytes(json);
         req.AddHeader("Content-Type", "application/json");
         req.AddHeader("x-access-token", signinData.token);
         req.Send();
