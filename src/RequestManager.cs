@@ -411,15 +411,13 @@ public class RequestManager
 
         List<byte> byteArrayList = new List<byte>();
 
-        int rescaleFactor = 32767;
+        int rescaleFactor = short.MaxValue;
         for (int i = 0; i < floatArray.Length; i++)
         {
             // The cast truncates toward zero. 1.0 becomes 32767, 0.5 becomes 16383 and -1.0
             // becomes -32767.
             intData[i] = (short)(floatArray[i] * rescaleFactor);
-            byte[] byteArr = new byte[2];
-            byteArr = BitConverter.GetBytes(intData[i]);
-            byteArrayList.AddRange(byteArr);
+            byteArrayList.AddRange(BitConverter.GetBytes(intData[i]));
         }
 
         return byteArrayList;
