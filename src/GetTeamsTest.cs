@@ -17,10 +17,10 @@ public class GetTeamsTest : MonoBehaviour
     {
         for(int i = 0; i < DataProvider.Instance.teamsDb.teams.Count; i++)
         {
-            TeamExport exp1 = new TeamExport();
-            exp1.name = DataProvider.Instance.teamsDb.teams[i].name;
-            exp1.id = DataProvider.Instance.teamsDb.teams[i].id;
-            Debug.Log(JsonConvert.SerializeObject(exp1));
+            TeamExport teamExport = new TeamExport();
+            teamExport.name = DataProvider.Instance.teamsDb.teams[i].name;
+            teamExport.id = DataProvider.Instance.teamsDb.teams[i].id;
+            Debug.Log(JsonConvert.SerializeObject(teamExport));
         }
     }
 }

@@ -102,8 +102,8 @@ public class Teams: MonoBehaviour
         RequestManager.Instance.teamsRetrieved += TeamsRetrieveSuccess;
         for (int i = 0; i < DataProvider.Instance.teamsDb.teams.Count; i++)
         {
-            GameObject newLanguage = Instantiate(teamPrefab, this.transform);
-            TeamPrefab prefabInstance = newLanguage.GetComponent<TeamPrefab>();
+            GameObject newTeam = Instantiate(teamPrefab, this.transform);
+            TeamPrefab prefabInstance = newTeam.GetComponent<TeamPrefab>();
             prefabInstance.SetTeam(DataProvider.Instance.teamsDb.teams[i]);
             prefabInstances.Add(prefabInstance);
         }
